@@ -102,7 +102,7 @@ namespace Velnetec.QFEM.Views.WPF
             // Trova la folder XSLT con cui trasformare la fattura
             if (this.FatturaElettronicaEff != null &&
                 !string.IsNullOrWhiteSpace(this.FatturaElettronicaEff.Versione) &&
-                this.FatturaElettronicaEff.MessageType != QMessageType.Unknown)
+                this.FatturaElettronicaEff.MessageType != QMessageType.Altro)
             {
                 string xsltFolderPath = "";
                 QMessageTypeInfo messageTypeInfo = QFatturaElettronicaHelper.GetMessageTypeInfo(this.FatturaElettronicaEff.MessageType);

@@ -158,8 +158,8 @@ namespace Velnetec.QFEM.Views.WPF
                     else
                         sMsg += "Cartella FTP Ricezione Fatture errata o non esistente.\n";
                 }
-                // The notification folder is not checked for the FTPGhost type.
-                if (!string.IsNullOrWhiteSpace(this.QFEMConfigTmp.FolderNotify) && this.QFEMConfigTmp.FTPType != QFTPType.FTPGhost)
+                // The notification folder is not checked for SdI's own FTP channel, which has no separate notification folder.
+                if (!string.IsNullOrWhiteSpace(this.QFEMConfigTmp.FolderNotify) && this.QFEMConfigTmp.FTPType != QFTPType.SdI)
                 {
                     if (FTPHelper.CheckFTPFolder(this.QFEMConfigTmp, this.QFEMConfigTmp.FolderNotify))
                         sMsg += "Cartella FTP Notifiche SdI verificata.\n";
@@ -167,7 +167,7 @@ namespace Velnetec.QFEM.Views.WPF
                         sMsg += "Cartella FTP Notifiche SdI errata o non esistente.\n";
                 }
                 // The processing-state folder is checked only for the one FTPType compared here.
-                if (!string.IsNullOrWhiteSpace(this.QFEMConfigTmp.FolderNotifIntermed) && this.QFEMConfigTmp.FTPType == QFTPType.FTPDigithera)
+                if (!string.IsNullOrWhiteSpace(this.QFEMConfigTmp.FolderNotifIntermed) && this.QFEMConfigTmp.FTPType == QFTPType.Digithera)
                 {
                     if (FTPHelper.CheckFTPFolder(this.QFEMConfigTmp, this.QFEMConfigTmp.FolderNotifIntermed))
                         sMsg += "Cartella FTP Stati Elaborazione verificata.\n";
