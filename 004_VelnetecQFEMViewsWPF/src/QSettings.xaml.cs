@@ -147,16 +147,16 @@ namespace Velnetec.QFEM.Views.WPF
                 if (!string.IsNullOrWhiteSpace(this.QFEMConfigTmp.FolderFattReceiver))
                 {
                     if (FTPHelper.CheckFTPFolder(this.QFEMConfigTmp, this.QFEMConfigTmp.FolderFattReceiver))
-                        sMsg += "Cartella FTP Invio Fatture verificata.\n";
+                        sMsg += "Cartella FTP Ricezione Fatture verificata.\n";
                     else
-                        sMsg += "Cartella FTP Invio Fatture errata o non esistente.\n";
+                        sMsg += "Cartella FTP Ricezione Fatture errata o non esistente.\n";
                 }
                 if (!string.IsNullOrWhiteSpace(this.QFEMConfigTmp.FolderFattSender))
                 {
                     if (FTPHelper.CheckFTPFolder(this.QFEMConfigTmp, this.QFEMConfigTmp.FolderFattSender))
-                        sMsg += "Cartella FTP Ricezione Fatture verificata.\n";
+                        sMsg += "Cartella FTP Invio Fatture verificata.\n";
                     else
-                        sMsg += "Cartella FTP Ricezione Fatture errata o non esistente.\n";
+                        sMsg += "Cartella FTP Invio Fatture errata o non esistente.\n";
                 }
                 // The notification folder is not checked for SdI's own FTP channel, which has no separate notification folder.
                 if (!string.IsNullOrWhiteSpace(this.QFEMConfigTmp.FolderNotify) && this.QFEMConfigTmp.FTPType != QFTPType.SdI)
