@@ -283,10 +283,9 @@ namespace QuantoFatturaElettronica.Tools
                 {
                     foreach (var item in arrFiles)
                     {
-                        // Compares the file name without folder and a four-character extension to
-                        // the version, case-insensitively; e.g. "FPR12.xsl" matches version
-                        // "FPR12". Names shorter than four characters would throw.
-                        if (item.Substring(sPathXSLTFolders.Length, item.Length - (sPathXSLTFolders.Length + 4)).ToUpper() == versioneFattura.ToUpper())
+                        // Compares the file name without folder and extension to the version,
+                        // case-insensitively; e.g. "FPR12.xsl" matches version "FPR12".
+                        if (Path.GetFileNameWithoutExtension(item).ToUpper() == versioneFattura.ToUpper())
                         {
                             sReturn = item;
                             break;
