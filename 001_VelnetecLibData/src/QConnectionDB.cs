@@ -198,8 +198,16 @@ namespace Velnetec.Lib.Data
             }
             catch
             {
-                MessageBox.Show("Errore nell'aggiornamento del database.");
+                ShowUpdateError();
             }
+        }
+
+        /// <summary>
+        /// Kept apart from UpdateDB so that UpdateDB itself needs WPF only when an update fails.
+        /// </summary>
+        private static void ShowUpdateError()
+        {
+            MessageBox.Show("Errore nell'aggiornamento del database.");
         }
         #endregion 
 
