@@ -214,8 +214,9 @@ namespace QFEM.Tests
         [Fact]
         public void QTransformedXml_TurnsInvoiceIntoHtmlWithShippedStylesheet()
         {
-            string xml = File.ReadAllText(TwoBodies());
-            var f = new QFatturaElettronica(TwoBodies());
+            string path = TwoBodies();
+            string xml = File.ReadAllText(path);
+            var f = new QFatturaElettronica(path);
             string xslFolder = Path.Combine(QFatturaElettronicaHelper.XSLTFolderPathRoot, QFatturaElettronicaHelper.GetMessageTypeInfo(f.MessageType).XsltFolder, f.Versione);
             var t = new QTransformedXml { XmlString = xml, XsltFilePath = Directory.GetFiles(xslFolder, "*.xsl").Single() };
             Assert.True(t.Transformed);
