@@ -140,7 +140,7 @@ namespace Velnetec.QFEM.General.Common
         {
             QMessageType messageType = QMessageType.Altro;
             xRootElement = xDoc.Root;
-            xRootNamespace = xRootElement == null ? XNamespace.None : xRootElement.Name.Namespace;
+            xRootNamespace = GetRootNamespaceFromXML(xDoc);
             if (xRootElement != null)
             {
                 string sRootName = xRootElement.Name.LocalName;
