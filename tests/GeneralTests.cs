@@ -50,9 +50,35 @@ namespace QFEM.Tests
         [InlineData("", "1.0", -1)]
         [InlineData("1.0", " ", 1)]
         [InlineData("A.b", "a.B", 0)]
+        [InlineData("1.10", "1.9", 1)]
         public void VersionCompare_ComparesSegmentsThenLength(string v1, string v2, int expected)
         {
             Assert.Equal(expected, GlobalTools.VersionCompare(v1, v2, GlobalTools.VersionDefaultSeparator));
+        }
+
+        [Fact]
+        public void TypeToSqlDbType_MapsClrAndNullableTypes()
+        {
+            Assert.Equal(SqlDbType.Int, GlobalTools.TypeToSqlDbType(typeof(int)));
+            Assert.Equal(SqlDbType.SmallInt, GlobalTools.TypeToSqlDbType(typeof(bool?)));
+            Assert.Equal(SqlDbType.VarChar, GlobalTools.TypeToSqlDbType(typeof(string)));
+        }
+
+        [Fact]
+        public void CopyObjectByValue_CopiesReferenceTypesDeeply()
+        {
+            var original = new System.Collections.Generic.List<string> { "a" };
+            var copy = (System.Collections.Generic.List<string>)GlobalTools.CopyObjectByValue(original);
+            copy.Add("b");
+            Assert.Equal(new[] { "a" }, original);
+            Assert.Equal(new[] { "a", "b" }, copy);
+        }
+
+        [Fact]
+        public void GetDateTimeId_TellsHoursAndMinutesApartButNotSeconds()
+        {
+            Assert.NotEqual(GlobalTools.GetDateTimeId(new DateTime(2024, 3, 5, 10, 0, 0)), GlobalTools.GetDateTimeId(new DateTime(2024, 3, 5, 11, 30, 0)));
+            Assert.Equal(GlobalTools.GetDateTimeId(new DateTime(2024, 3, 5, 10, 0, 5, 100)), GlobalTools.GetDateTimeId(new DateTime(2024, 3, 5, 10, 0, 40, 900)));
         }
 
         [Fact]

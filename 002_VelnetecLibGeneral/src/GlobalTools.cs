@@ -5,6 +5,7 @@ using System.Text;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Globalization;
 using Velnetec.Lib.General.XSD;
 
@@ -181,10 +182,11 @@ namespace Velnetec.Lib.General
         {
             SqlDbType sqlDbType = SqlDbType.VarChar;
 
-            // Names are compared lowercased, and anything not matched falls back to VarChar. bool
-            // maps to SmallInt, so flags travel as 0/1 (see BoolToInt).
-            switch (type.Name.ToLower())
+            // Names are compared lowercased after Nullable<T> is unwrapped to T, and anything not
+            // matched falls back to VarChar. bool maps to SmallInt, so flags travel as 0/1 (see BoolToInt).
+            switch ((Nullable.GetUnderlyingType(type) ?? type).Name.ToLower())
             {
+                case "int32":
                 case "int": // Solo int
                     sqlDbType = SqlDbType.Int;
                     break;
@@ -200,6 +202,7 @@ namespace Velnetec.Lib.General
                 case "datetime?":
                     sqlDbType = SqlDbType.DateTime;
                     break;
+                case "boolean":
                 case "bool":
                     sqlDbType = SqlDbType.SmallInt;
                     break;
@@ -726,11 +729,22 @@ namespace Velnetec.Lib.General
         {
             StructWithObject oStruct;
 
-            // 1. faccio una copia per valore
+            // 1. faccio una copia per valore (basta per i tipi valore)
             oStruct.obj = objectSource;
             // 2. ora lo metto sulla variabile di tipo Object
             object obj = oStruct.obj;
-            // 3. ritorno il risultato
+            // 3. un tipo riferimento (Serializable) lo serializzo e lo rileggo, così la copia non condivide nulla
+            if (obj != null && !obj.GetType().IsValueType)
+            {
+                using (MemoryStream ms = new MemoryStream())
+                {
+                    BinaryFormatter formatter = new BinaryFormatter();
+                    formatter.Serialize(ms, obj);
+                    ms.Position = 0;
+                    obj = formatter.Deserialize(ms);
+                }
+            }
+            // 4. ritorno il risultato
             return obj;
         }
 
@@ -920,7 +934,8 @@ namespace Velnetec.Lib.General
                     retVal = 1;
                 else
                 {
-                    // Segments are compared as text, ignoring case. If every shared segment is
+                    // Segments that are both whole numbers are compared as numbers ("1.10" is greater
+                    // than "1.9"), the others as text, ignoring case. If every shared segment is
                     // equal, the one with more segments is greater: "1.2" vs "1.2.0" gives -1. A
                     // blank version ranks below any non-blank one.
                     String[] sSplittedVer1 = sStringVersion1.Split(charSeparator);
@@ -932,7 +947,11 @@ namespace Velnetec.Lib.General
 
                     for (int i = 0; i < nMin; i++)
                     {
-                        retVal = String.Compare(sSplittedVer1[i], sSplittedVer2[i], true);
+                        int n1, n2;
+                        if (int.TryParse(sSplittedVer1[i], out n1) && int.TryParse(sSplittedVer2[i], out n2))
+                            retVal = n1.CompareTo(n2);
+                        else
+                            retVal = String.Compare(sSplittedVer1[i], sSplittedVer2[i], true);
                         if (retVal != 0)
                             break;
                     }
@@ -993,10 +1012,10 @@ namespace Velnetec.Lib.General
             sRetVal += dateRef.Day.ToString("00");
             sRetVal += "_";
 
-            // Each of the four millisecond digits adds its value to 65 and is appended as decimal
-            // text, so a digit 7 appends "72".
-            string sIDMilliSeconds = dateRef.Millisecond.ToString("0000");
-            foreach (char c in sIDMilliSeconds)
+            // Each of the four digits of hour and minute adds its value to 65 and is appended as
+            // decimal text, so a digit 7 appends "72".
+            string sIDHourMinute = dateRef.Hour.ToString("00") + dateRef.Minute.ToString("00");
+            foreach (char c in sIDHourMinute)
             {
                 int iToAdd = 65;
                 try { iToAdd += (int)Char.GetNumericValue(c); }
@@ -1025,8 +1044,8 @@ namespace Velnetec.Lib.General
         {
             get
             {
-                // Month must be 1 to 12; otherwise both DateStart and DateEnd are null.
-                if (Year >= 0 && Month > 0 && Month <= 12)
+                // Month must be 1 to 12 and Year above 0; otherwise both DateStart and DateEnd are null.
+                if (Year > 0 && Month > 0 && Month <= 12)
                     return new DateTime(Year, Month, 1);
                 return null;
             }
@@ -1035,7 +1054,7 @@ namespace Velnetec.Lib.General
         {
             get
             {
-                if (Year >= 0 && Month > 0 && Month <= 12)
+                if (Year > 0 && Month > 0 && Month <= 12)
                     return new DateTime(Year, Month, DateTime.DaysInMonth(Year, Month));
                 return null;
             }
