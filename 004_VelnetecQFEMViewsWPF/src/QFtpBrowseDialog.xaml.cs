@@ -60,10 +60,17 @@ namespace Velnetec.QFEM.Views.WPF
             this.treeView.Items.Clear();
 
             // The whole remote tree is listed before the window appears. The wait cursor covers
-            // this, and its duration grows with the number of directories.
+            // this, and its duration grows with the number of directories; it is reset even when
+            // the listing throws.
             Mouse.OverrideCursor = Cursors.Wait;
-            this.treeView.Items.Add(CreateDirectoryNode(qFEMConfig, qFEMConfig.UriFTP, qFEMConfig.UriFTP));
-            Mouse.OverrideCursor = null;
+            try
+            {
+                this.treeView.Items.Add(CreateDirectoryNode(qFEMConfig, qFEMConfig.UriFTP, qFEMConfig.UriFTP));
+            }
+            finally
+            {
+                Mouse.OverrideCursor = null;
+            }
         }
 
         /// <summary>

@@ -21,14 +21,21 @@ namespace Velnetec.QFEM.Views.WPF
 
 		#region Public Methods
 
+		/// <summary>
+		/// Print and Save HTML do nothing until the browser has loaded a document.
+		/// </summary>
 		public void PrintExecute()
 		{
-			(webBrowser.Document as IHTMLDocument2).execCommand("Print", true, null);
+			IHTMLDocument2 document = webBrowser.Document as IHTMLDocument2;
+			if (document != null)
+				document.execCommand("Print", true, null);
 		}
 
 		public void SaveHtmlExecute()
 		{
-			(webBrowser.Document as IHTMLDocument2).execCommand("SaveAs", true, "new.html");
+			IHTMLDocument2 document = webBrowser.Document as IHTMLDocument2;
+			if (document != null)
+				document.execCommand("SaveAs", true, "new.html");
 		}
 
 		public void AttachmentExecute()
@@ -288,9 +295,9 @@ namespace Velnetec.QFEM.Views.WPF
 				insertCount = e.NewItems.Count;
 			}
 
-			// Only a change in item count is reported. Replace and Move report equal old and new
-			// counts, e.g. one out and one in, so they raise nothing.
-			if (insertCount != deleteCount)
+			// Only a change in item count, or a Reset such as Clear (which lists no items), is
+			// reported. Replace and Move report equal old and new counts, so they raise nothing.
+			if (insertCount != deleteCount || e.Action == NotifyCollectionChangedAction.Reset)
 			{
 				IsAttachmentVisible = false;
 			}

@@ -63,7 +63,9 @@ namespace Velnetec.QFEM.Views.WPF
             updateDescriptionDelegate = SetStatusText;
             // Fires once per rendered frame. Index and Description are copied every frame, so
             // changes to fields of the same Info object show up without Info being reassigned.
+            // The static event is left when the dialog closes, so it does not keep the window alive.
             System.Windows.Media.CompositionTarget.Rendering += CompositionTarget_Rendering;
+            this.Closed += (sender, e) => System.Windows.Media.CompositionTarget.Rendering -= CompositionTarget_Rendering;
         }
 
         private void SetStatusText(string sNewText)
@@ -73,6 +75,8 @@ namespace Velnetec.QFEM.Views.WPF
 
         void CompositionTarget_Rendering(object sender, EventArgs e)
         {
+            if (this.Info == null)
+                return;
             this.statusText.Text = this.Info.Description;
             this.progressBar.SetValue(System.Windows.Controls.ProgressBar.ValueProperty, this.Info.Index);
         }
