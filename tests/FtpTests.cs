@@ -129,6 +129,11 @@ namespace QFEM.Tests
             string invoice = TestXml.Invoice("0000000", TestXml.Body("TD01", "5", "1.00"));
             Assert.True(FTPHelper.PutFile(Config(), local.Write("IT1_005.xml", invoice), out Exception ex), ex?.Message);
             Assert.Equal(invoice, File.ReadAllText(Path.Combine(remoteDisk, "Invio", "IT1_005.xml")));
+            // A signed file goes up byte for byte, not as text
+            byte[] signed = { 0x30, 0x82, 0xFF, 0xFE, 0x00, 0xC3, 0x28 };
+            File.WriteAllBytes(Path.Combine(local.Path, "IT1_007.xml.p7m"), signed);
+            Assert.True(FTPHelper.PutFile(Config(), Path.Combine(local.Path, "IT1_007.xml.p7m"), out ex), ex?.Message);
+            Assert.Equal(signed, File.ReadAllBytes(Path.Combine(remoteDisk, "Invio", "IT1_007.xml.p7m")));
             var config = Config();
             config.FolderFattSender = Uri("Manca");
             Assert.False(FTPHelper.PutFile(config, local.Write("IT1_006.xml", invoice), out ex));

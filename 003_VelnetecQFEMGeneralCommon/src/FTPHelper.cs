@@ -101,13 +101,14 @@ namespace Velnetec.QFEM.General.Common
             bool bToReturn = true;
             exception = null;
 
+            FtpWebResponse response = null;
             try
             {
                 var request = (FtpWebRequest)WebRequest.Create(sourceFileFullPath);
                 request.Method = WebRequestMethods.Ftp.DownloadFile;
                 request.Credentials = new NetworkCredential(qFEMConfig.User, qFEMConfig.Password);
                 request.EnableSsl = qFEMConfig.UseSSL;
-                var response = (FtpWebResponse)request.GetResponse();
+                response = (FtpWebResponse)request.GetResponse();
                 Stream responseStream = response.GetResponseStream();
 
                 BinaryReader br = new BinaryReader(responseStream);
@@ -136,6 +137,12 @@ namespace Velnetec.QFEM.General.Common
                 bToReturn = false;
                 exception = ex;
             }
+            finally
+            {
+                // closed here too when a step above throws, so the connection is freed
+                if (response != null)
+                    response.Close();
+            }
             return bToReturn;
         }
 
@@ -146,8 +153,8 @@ namespace Velnetec.QFEM.General.Common
         }
 
         /// <summary>
-        /// Uploads to the sender folder under the local file name. The file is read as text and
-        /// re-encoded to UTF-8, so the bytes sent can differ from the bytes on disk.
+        /// Uploads to the sender folder under the local file name. The file's bytes are sent as they
+        /// are on disk, so signed p7m files and any encoding arrive unchanged.
         /// </summary>
         public static bool PutFile(QFEMConfig qFEMConfig, string FileName, out Exception exception)
         {
@@ -165,11 +172,7 @@ namespace Velnetec.QFEM.General.Common
                 request.KeepAlive = true;
                 request.Credentials = new NetworkCredential(qFEMConfig.User, qFEMConfig.Password);
 
-                byte[] binaryFile;
-                using (StreamReader reader = new StreamReader(FileName))
-                {
-                    binaryFile = Encoding.UTF8.GetBytes(reader.ReadToEnd());
-                }
+                byte[] binaryFile = File.ReadAllBytes(FileName);
 
                 request.ContentLength = binaryFile.Length;
 
@@ -389,6 +392,7 @@ namespace Velnetec.QFEM.General.Common
         public static List<string> GetListFile(QFEMConfig qFEMConfig, string sourceFolder, string[] extentionsToSearch)
         {
             List<string> foundFiles = new List<string>();
+            FtpWebResponse response = null;
             try
             {
                 var request = (FtpWebRequest)WebRequest.Create(sourceFolder);
@@ -396,7 +400,7 @@ namespace Velnetec.QFEM.General.Common
                 request.Credentials = new NetworkCredential(qFEMConfig.User, qFEMConfig.Password);
                 request.EnableSsl = qFEMConfig.UseSSL;
                 String line;
-                var response = (FtpWebResponse)request.GetResponse();
+                response = (FtpWebResponse)request.GetResponse();
                 StreamReader stream = new StreamReader(response.GetResponseStream());
                 while ((line = stream.ReadLine()) != null)
                 {
@@ -437,6 +441,12 @@ namespace Velnetec.QFEM.General.Common
                 foundFiles = new List<string>();
                 throw;
             }
+            finally
+            {
+                // closed here too when a step above throws, so the connection is freed
+                if (response != null)
+                    response.Close();
+            }
             return foundFiles;
         }
 
@@ -448,6 +458,7 @@ namespace Velnetec.QFEM.General.Common
         public static List<string> GetListFile(QFEMConfig qFEMConfig, string sourceFolder, string[] extentionsToSearch, DateTime limitDate, Func<string, bool> showMessage) 
         {
             List<string> foundFiles = new List<string>();
+            FtpWebResponse response = null;
             try
             {
                 var request = (FtpWebRequest)WebRequest.Create(sourceFolder);
@@ -455,7 +466,7 @@ namespace Velnetec.QFEM.General.Common
                 request.Credentials = new NetworkCredential(qFEMConfig.User, qFEMConfig.Password);
                 request.EnableSsl = qFEMConfig.UseSSL;
                 String line;
-                var response = (FtpWebResponse)request.GetResponse();
+                response = (FtpWebResponse)request.GetResponse();
                 StreamReader stream = new StreamReader(response.GetResponseStream());
 
 
@@ -542,6 +553,12 @@ namespace Velnetec.QFEM.General.Common
                 foundFiles = new List<string>();
                 throw;
             }
+            finally
+            {
+                // closed here too when a step above throws, so the connection is freed
+                if (response != null)
+                    response.Close();
+            }
             return foundFiles;
         }
 
@@ -553,13 +570,14 @@ namespace Velnetec.QFEM.General.Common
         public static List<string> GetListDirectory(string URI, string sUser, string sPassword)
         {
             List<string> foundDir = new List<string>();
+            FtpWebResponse response = null;
             try
             {
                 var request = (FtpWebRequest)WebRequest.Create(URI);
                 request.Method = WebRequestMethods.Ftp.ListDirectory;
                 request.Credentials = new NetworkCredential(sUser, sPassword);
                 String line;
-                var response = (FtpWebResponse)request.GetResponse();
+                response = (FtpWebResponse)request.GetResponse();
                 StreamReader stream = new StreamReader(response.GetResponseStream());
                 while ((line = stream.ReadLine()) != null)
                 {
@@ -575,6 +593,12 @@ namespace Velnetec.QFEM.General.Common
             catch (Exception)
             {
                 foundDir = new List<string>();
+            }
+            finally
+            {
+                // closed here too when a step above throws, so the connection is freed
+                if (response != null)
+                    response.Close();
             }
             return foundDir;
         }
@@ -585,6 +609,7 @@ namespace Velnetec.QFEM.General.Common
         public static List<string> GetListDirectory(QFEMConfig qFEMConfig)
         {
             List<string> foundDir = new List<string>();
+            FtpWebResponse response = null;
             try
             {
                 var request = (FtpWebRequest)WebRequest.Create(qFEMConfig.UriFTP);
@@ -592,7 +617,7 @@ namespace Velnetec.QFEM.General.Common
                 request.EnableSsl = qFEMConfig.UseSSL;
                 request.Credentials = new NetworkCredential(qFEMConfig.User, qFEMConfig.Password);
                 String line;
-                var response = (FtpWebResponse)request.GetResponse();
+                response = (FtpWebResponse)request.GetResponse();
                 StreamReader stream = new StreamReader(response.GetResponseStream());
                 while ((line = stream.ReadLine()) != null)
                 {
@@ -608,6 +633,12 @@ namespace Velnetec.QFEM.General.Common
             catch (Exception)
             {
                 foundDir = new List<string>();
+            }
+            finally
+            {
+                // closed here too when a step above throws, so the connection is freed
+                if (response != null)
+                    response.Close();
             }
             return foundDir;
         }
@@ -649,6 +680,7 @@ namespace Velnetec.QFEM.General.Common
         {
             bool bResult = true;
 
+            FtpWebResponse response = null;
             try
             {
                 var request = (FtpWebRequest)WebRequest.Create(sFolder);
@@ -657,7 +689,7 @@ namespace Velnetec.QFEM.General.Common
                 request.Credentials = new NetworkCredential(qFEMConfig.User, qFEMConfig.Password);
                 request.EnableSsl = qFEMConfig.UseSSL;
 
-                var response = (FtpWebResponse)request.GetResponse();
+                response = (FtpWebResponse)request.GetResponse();
                 StreamReader reader = new StreamReader(response.GetResponseStream());
 
                 reader.ReadToEnd();
@@ -675,6 +707,12 @@ namespace Velnetec.QFEM.General.Common
             {
                 bResult = false;
             }
+            finally
+            {
+                // closed here too when a step above throws, so the connection is freed
+                if (response != null)
+                    response.Close();
+            }
 
             return bResult;
         }
@@ -686,6 +724,7 @@ namespace Velnetec.QFEM.General.Common
         {
             bool bResult = true;
 
+            FtpWebResponse response = null;
             try
             {
                 var request = (FtpWebRequest)WebRequest.Create(qFEMConfig.UriFTP);
@@ -693,7 +732,7 @@ namespace Velnetec.QFEM.General.Common
                 request.Method = WebRequestMethods.Ftp.ListDirectoryDetails;
                 request.Credentials = new NetworkCredential(qFEMConfig.User, qFEMConfig.Password);
                 
-                var response = (FtpWebResponse)request.GetResponse();
+                response = (FtpWebResponse)request.GetResponse();
                 StreamReader reader = new StreamReader(response.GetResponseStream());
                                                 
                 reader.ReadToEnd();
@@ -711,6 +750,12 @@ namespace Velnetec.QFEM.General.Common
             catch (Exception)
             {
                 bResult = false;
+            }
+            finally
+            {
+                // closed here too when a step above throws, so the connection is freed
+                if (response != null)
+                    response.Close();
             }
 
             return bResult;
@@ -772,9 +817,8 @@ namespace Velnetec.QFEM.General.Common
                     String group = match.Groups["group"].ToString();
                     String filename = match.Groups["filename"].ToString();
 
-                    // A line that does not match gives empty groups, and an empty permission is
-                    // not "---------", so such a line is still added with empty fields.
-                    if (permission != "---------") // Directories seem to have no permissions
+                    // A line that does not match, such as the "total N" summary line, is skipped.
+                    if (match.Success && permission != "---------") // Directories seem to have no permissions
                         directoryList.Add(new FTPListDetail()
                         {
                             Dir = dir,

@@ -61,9 +61,10 @@ namespace Velnetec.QFEM.General.Common
 
                 if (bToReturn)
                 {
-                    StreamWriter log = File.AppendText(sFileFullPath);
-                    log.WriteLine("[" + sCode.ToUpper() +"] " + sMessage);
-                    log.Close();
+                    using (StreamWriter log = File.AppendText(sFileFullPath))
+                    {
+                        log.WriteLine("[" + sCode.ToUpper() +"] " + sMessage);
+                    }
                 }
             }
             catch (Exception ex)

@@ -1250,19 +1250,20 @@ namespace Velnetec.QFEM.General.Common
                     //DatiOrdineAcquisto, DatiContratto, DatiConvenzione, DatiRicezione, DatiFattureCollegate
                     CodiceCUPCodiceCIGElenco = "";
                     // The list is reset to empty even when not requested, so a reload without the
-                    // flag clears an earlier list. Sections are appended in this fixed order.
+                    // flag clears an earlier list. Sections are appended in this fixed order, one
+                    // space apart.
                     if (bLoadCodiceCUPCodiceCIGElenco)
                     {
-                        CodiceCUPCodiceCIGElenco += GetCodiceCUPCodiceCIGElencoPerTipoDocumento(xFatturaElettronicaDatiGenerali,
-                            "DatiOrdineAcquisto");
-                        CodiceCUPCodiceCIGElenco += GetCodiceCUPCodiceCIGElencoPerTipoDocumento(xFatturaElettronicaDatiGenerali,
-                            "DatiContratto");
-                        CodiceCUPCodiceCIGElenco += GetCodiceCUPCodiceCIGElencoPerTipoDocumento(xFatturaElettronicaDatiGenerali,
-                            "DatiConvenzione");
-                        CodiceCUPCodiceCIGElenco += GetCodiceCUPCodiceCIGElencoPerTipoDocumento(xFatturaElettronicaDatiGenerali,
-                            "DatiRicezione");
-                        CodiceCUPCodiceCIGElenco += GetCodiceCUPCodiceCIGElencoPerTipoDocumento(xFatturaElettronicaDatiGenerali,
-                            "DatiFattureCollegate");
+                        CodiceCUPCodiceCIGElenco = (CodiceCUPCodiceCIGElenco + " " + GetCodiceCUPCodiceCIGElencoPerTipoDocumento(xFatturaElettronicaDatiGenerali,
+                            "DatiOrdineAcquisto")).Trim();
+                        CodiceCUPCodiceCIGElenco = (CodiceCUPCodiceCIGElenco + " " + GetCodiceCUPCodiceCIGElencoPerTipoDocumento(xFatturaElettronicaDatiGenerali,
+                            "DatiContratto")).Trim();
+                        CodiceCUPCodiceCIGElenco = (CodiceCUPCodiceCIGElenco + " " + GetCodiceCUPCodiceCIGElencoPerTipoDocumento(xFatturaElettronicaDatiGenerali,
+                            "DatiConvenzione")).Trim();
+                        CodiceCUPCodiceCIGElenco = (CodiceCUPCodiceCIGElenco + " " + GetCodiceCUPCodiceCIGElencoPerTipoDocumento(xFatturaElettronicaDatiGenerali,
+                            "DatiRicezione")).Trim();
+                        CodiceCUPCodiceCIGElenco = (CodiceCUPCodiceCIGElenco + " " + GetCodiceCUPCodiceCIGElencoPerTipoDocumento(xFatturaElettronicaDatiGenerali,
+                            "DatiFattureCollegate")).Trim();
                     }
 
                     //xFatturaElettronicaBody.DatiBeniServizi
@@ -2117,8 +2118,9 @@ namespace Velnetec.QFEM.General.Common
         }
 
         /// <summary>
-        /// HasAllegati is computed, so it is re-raised when a change alters the item count. An Add
-        /// or Remove does; replacing one item with one other does not.
+        /// HasAllegati is computed, so it is re-raised when a change alters the item count. An Add,
+        /// a Remove or a Reset (Clear, which lists no items) does; replacing one item with one
+        /// other does not.
         /// </summary>
         void Attachments_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
@@ -2126,7 +2128,7 @@ namespace Velnetec.QFEM.General.Common
             if (e.OldItems != null) nOld = e.OldItems.Count;
             int nNew = 0;
             if (e.NewItems != null) nNew = e.NewItems.Count;
-            if (nNew != nOld)
+            if (nNew != nOld || e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Reset)
             {
                 HasAllegati = false;    //makes the binding re-evaluated
             }
