@@ -81,6 +81,8 @@ namespace Velnetec.Lib.Data
             // and no connection is created.
             if (bConnection)
             {
+                // A connection and adapter from an earlier Connect are released first.
+                Dispose();
                 connectionDB = new SqlConnection(stringConnToUse);
                 try
                 {
@@ -190,8 +192,8 @@ namespace Velnetec.Lib.Data
         /// <param name="dataTable">Tabella da aggiornare</param>
         public void UpdateDB(DataTable dataTable)
         {
-            // Every failure, including concurrency errors, ends in a message box and no rethrow,
-            // so the caller cannot tell whether rows were saved.
+            // Every failure, including concurrency errors, shows a message box and is then rethrown,
+            // so the caller knows the rows were not saved.
             try
             {
                 adapterConnectionDB.Update(dataTable);
@@ -199,6 +201,7 @@ namespace Velnetec.Lib.Data
             catch
             {
                 ShowUpdateError();
+                throw;
             }
         }
 
