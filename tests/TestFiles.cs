@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 
+// Mono's loader can crash when two test classes load assemblies at the same time, so the tests run one after another.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace QFEM.Tests
 {
     /// <summary>
